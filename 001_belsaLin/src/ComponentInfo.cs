@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using Calsaria.WyBus;
 using dalneRel;
-using calsariaEXPLORER3.Communication;
 using Calsaria.Logging;
 using ixvaDor;
 
@@ -138,7 +137,7 @@ public class ComponentInfo
 
                 // This check comes after the not-installed case, so a missing installation reports
                 // an update even when only a pre-release is available.
-                if ((LatestAvailableVersion.TypeOfBuild != TypeOfBuild.Release) && (Model.Instance.ShowReleaseOnly == true))
+                if ((LatestAvailableVersion.TypeOfBuild != TypeOfBuild.release) && (Model.Instance.ShowReleaseOnly == true))
                 {
                     return false;
                 }
@@ -176,9 +175,9 @@ public class ComponentInfo
     {
         return buildType switch
         {
-            TypeOfBuild.Alpha => " (Alpha)",
-            TypeOfBuild.Beta => " (Beta)",
-            TypeOfBuild.ReleaseCandidate => " (RC)",
+            TypeOfBuild.alpha => " (Alpha)",
+            TypeOfBuild.beta => " (Beta)",
+            TypeOfBuild.rc => " (RC)",
             _ => "",
         };
     }

@@ -223,6 +223,31 @@ public static class GeneralInfo
             return false;
         return true;
     }
+    /// <summary>
+    /// Index of the entry for the language in use: 1 for German, else 0.
+    /// </summary>
+    private static int languageIndex => Model.GermanCulture ? 1 : 0;
+
+    /// <summary>
+    /// Opens the product's help file, which lies in the product's folder.
+    /// </summary>
+    public static void OpenHelp(string productPath, SoftwareProduct tp)
+    {
+        if (HasHelp(productPath, tp))
+            Utilities.OpenLink(System.IO.Path.Combine(productPath, _helpList[tp][languageIndex]));
+    }
+
+    public static void OpenVideo(SoftwareProduct tp)
+    {
+        if (HasVideo(tp))
+            Utilities.OpenLink(_videoList[tp][languageIndex]);
+    }
+
+    public static void OpenInfo(GeneralInfoType tp)
+    {
+        Utilities.OpenLink(_urlList[tp][languageIndex]);
+    }
+
     public static bool HasVideo(SoftwareProduct tp)
     {
         // A missing key and a null entry both mean no video.

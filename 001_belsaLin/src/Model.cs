@@ -198,7 +198,7 @@ namespace belsaLin
 			Log.Information("Start reading versions of installed applications");
 			this._applicationVersions.Clear();
 			ComponentInfo appVersion = new ComponentInfo(ApplicationType.belsaLin, SoftwareProduct.belsaLin, null, Version.Parse(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()));
-			appVersion.InstalledVersion.TypeOfBuild = TypeOfBuild.RELEASE;
+			appVersion.InstalledVersion.TypeOfBuild = TypeOfBuild.release;
 			ComponentInfo specVersion = getInstalledVersionSpec();
 			ComponentInfo dynamVersion = getInstalledVersionDynam();
 			ComponentInfo plotVersion = getInstalledVersionPlot();
@@ -250,7 +250,7 @@ namespace belsaLin
 			string fileName = "";
 			foreach (TypeOfBuild tb in Enum.GetValues(typeof(TypeOfBuild)))
 			{
-				if (tb == TypeOfBuild.RELEASE)
+				if (tb == TypeOfBuild.release)
 				{
 					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", "calsariaDYNAM3", "calsariaDYNAM.exe");
 				}
@@ -272,7 +272,7 @@ namespace belsaLin
 				return new ComponentInfo(ApplicationType.calsariaDYNAM3, SoftwareProduct.calsariaDYNAM3, null, null);
 			}
 
-			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.RELEASE);
+			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.release);
 			if (_showReleaseOnly == false)
 			{
 				installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault();
@@ -291,7 +291,7 @@ namespace belsaLin
 			string fileName = "";
 			foreach (TypeOfBuild tb in Enum.GetValues(typeof(TypeOfBuild)))
 			{
-				if (tb == TypeOfBuild.RELEASE)
+				if (tb == TypeOfBuild.release)
 				{
 					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", "calsariaInsert3", "Wynsert.exe");
 				}
@@ -314,7 +314,7 @@ namespace belsaLin
 				return new ComponentInfo(ApplicationType.calsariaINSERT3, SoftwareProduct.calsariaINSERT3, null, null);
 			}
 
-			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.RELEASE);
+			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.release);
 			if (_showReleaseOnly == false)
 			{
 				installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault();
@@ -333,7 +333,7 @@ namespace belsaLin
 			string fileName = "";
 			foreach (TypeOfBuild tb in Enum.GetValues(typeof(TypeOfBuild)))
 			{
-				if (tb == TypeOfBuild.RELEASE)
+				if (tb == TypeOfBuild.release)
 				{
 					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", "calsariaSDK3", "calsariaSDK3_version.json");
 				}
@@ -371,7 +371,7 @@ namespace belsaLin
 			{
 				return new ComponentInfo(ApplicationType.calsariaSDK3, SoftwareProduct.calsariaSDK3, null, null);
 			}
-			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.RELEASE);
+			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.release);
 			if (_showReleaseOnly == false)
 			{
 				installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault();
@@ -389,7 +389,7 @@ namespace belsaLin
 			string fileName = "";
 			foreach (TypeOfBuild tb in Enum.GetValues(typeof(TypeOfBuild)))
 			{
-				if (tb == TypeOfBuild.RELEASE)
+				if (tb == TypeOfBuild.release)
 				{
 					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", "calsariaPLOT3", "calsariaWEBVIEW.exe");
 				}
@@ -411,7 +411,7 @@ namespace belsaLin
 				return new ComponentInfo(ApplicationType.calsariaPLOT, SoftwareProduct.calsariaPLOT, null, null);
 			}
 
-			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.RELEASE);
+			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.release);
 			if (_showReleaseOnly == false)
 			{
 				installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault();
@@ -431,7 +431,7 @@ namespace belsaLin
 			foreach (TypeOfBuild tb in Enum.GetValues(typeof(TypeOfBuild)))
 			{
 				var fileName = "";
-				if (tb == TypeOfBuild.RELEASE)
+				if (tb == TypeOfBuild.release)
 				{
 					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", "calsariaSPEC3", "Calsaria.Mts.App.exe");
 				}
@@ -454,7 +454,7 @@ namespace belsaLin
 				return new ComponentInfo(ApplicationType.calsariaSPEC3, SoftwareProduct.calsariaSPEC3, null, null);
 			}
 
-			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.RELEASE);
+			ComponentInfo installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault(c => c.InstalledVersion.TypeOfBuild == TypeOfBuild.release);
 			if (_showReleaseOnly == false)
 			{
 				installedVersion = installedversions.OrderByDescending(c => c.InstalledVersion.Version).FirstOrDefault();
@@ -492,7 +492,7 @@ namespace belsaLin
 			var component = _applicationVersions[softwareProduct];
 			try
 			{
-				component.LicenseState = WyBusLicenseState.eWyBusLicenseState_NotValid;
+				component.LicenseState = WyBusLicenseState.NotValid;
 				component.LicenseExpiryDate = default;
 				CalsariaLicense license = licenses.Find(p => licenseTypes.Contains(p.Application));
 
@@ -504,7 +504,7 @@ namespace belsaLin
 					if (license.EndTime > DateTime.MinValue && license.EndTime < DateTime.Now.AddYears(200))
 					{
 						component.LicenseExpiryDate = license.EndTime;
-						if (component.LicenseState == WyBusLicenseState.eWyBusLicenseState_Ok)
+						if (component.LicenseState == WyBusLicenseState.Valid)
 						{
 							Log.Information($"License of product {softwareProduct} is OK and ends at {component.LicenseExpiryDate}");
 						}
@@ -516,7 +516,7 @@ namespace belsaLin
 					else
 					{
 						component.LicenseExpiryDate = default;
-						if (component.LicenseState == WyBusLicenseState.eWyBusLicenseState_Ok)
+						if (component.LicenseState == WyBusLicenseState.Valid)
 						{
 							Log.Information($"License of product {softwareProduct} is OK");
 						}
@@ -733,15 +733,15 @@ namespace belsaLin
 
 				_wyBus.OnDeviceConnectionState += delegate (CalsariaDevice device, EDeviceConnectionState status, EDeviceConnectionState prevStatus)
 				{
-					if (device.DeviceType == ECalsariaDevice.eCalsariaDevice_Dragon || device.DeviceType == ECalsariaDevice.eCalsariaDevice_DragonDetection)
+					if (device.DeviceType == EDeviceType.Dragon || device.DeviceType == EDeviceType.DragonDetection)
 					{
-						if (status == EDeviceConnectionState.eDeviceConnectionState_Connected ||
-							status == EDeviceConnectionState.eDeviceConnectionState_Disconnected ||
-							status == EDeviceConnectionState.eDeviceConnectionState_Error)
+						if (status == EDeviceConnectionState.Connected ||
+							status == EDeviceConnectionState.Disconnected ||
+							status == EDeviceConnectionState.Error)
 						{
 							Utilities.RunOnUIThread(() =>
 							{
-								checkCalsariaConnectLicense(status == EDeviceConnectionState.eDeviceConnectionState_Connected);
+								checkCalsariaConnectLicense(status == EDeviceConnectionState.Connected);
 								OnDownloadInProgressChanged?.Invoke(null, EventArgs.Empty);
 								OnApplicationVersionUpdated?.Invoke(null, EventArgs.Empty);
 							});

@@ -65,9 +65,9 @@ namespace belsaLin
                     // A null installed version means the product is not installed yet, so the
                     // label offers installation instead of an update.
                     if (_application.InstalledVersion.Version == null)
-                        lblNewVersionAvailableText.Content = Resources.Strings.lblNewVersionAvailableToInstall;
+                        lblNewVersionAvailableText.Content = belsaLin.Resources.Strings.lblNewVersionAvailableToInstall;
                     else
-                        lblNewVersionAvailableText.Content = Resources.Strings.lblNewVersionAvailable;
+                        lblNewVersionAvailableText.Content = belsaLin.Resources.Strings.lblNewVersionAvailable;
                 }
                 else
                 {

@@ -49,8 +49,8 @@ namespace belsaLin
         /// </summary>
         public async Task<bool> update(bool showPublicOnly, bool showReleaseOnly, IProgress<uint> syncFirmwareProgress)
         {
-            // Without showReleaseOnly the filter is develop rather than no filter.
-            VersionTypeFilter versionFilter = (showReleaseOnly == true) ? new VersionTypeFilter(TypeOfBuild.release) : new VersionTypeFilter(TypeOfBuild.develop);
+            // Without showReleaseOnly the filter is alpha, which accepts every build type.
+            VersionTypeFilter versionFilter = (showReleaseOnly == true) ? new VersionTypeFilter(TypeOfBuild.release) : new VersionTypeFilter(TypeOfBuild.alpha);
 
             try
             {
@@ -101,7 +101,7 @@ namespace belsaLin
             //-- get application component contents ---------------------------------------------------
             if (_applicationComponents == null || _applicationComponents.Count == 0)
             {
-                VersionTypeFilter versionFilter = (showReleaseOnly == true) ? new VersionTypeFilter(TypeOfBuild.release) : new VersionTypeFilter(TypeOfBuild.develop);
+                VersionTypeFilter versionFilter = (showReleaseOnly == true) ? new VersionTypeFilter(TypeOfBuild.release) : new VersionTypeFilter(TypeOfBuild.alpha);
                 _applicationComponents = await ApplicationRepo.GetNewest(showPublicOnly, versionFilter);
             }
 

@@ -40,7 +40,7 @@ namespace belsaLin
                     ComponentInfo info = x.Clone(x.Product);
                     // In release-only mode a newer non-release build counts as no build: an empty
                     // ComponentVersion has a null Version, so DownloadAvailable becomes false.
-                    if (Model.Instance.ShowReleaseOnly && info.LatestAvailableVersion.TypeOfBuild != TypeOfBuild.Release)
+                    if (Model.Instance.ShowReleaseOnly && info.LatestAvailableVersion.TypeOfBuild != TypeOfBuild.release)
                     {
                         info.LatestAvailableVersion = new ComponentVersion();
                     }

@@ -207,7 +207,12 @@ namespace ixvaDor
                 {
                     item.IsChecked = true;
                     item.IsEnabled = false;
-                    item.License.State = hit.LicenseState;
+                    item.License.State = hit.LicenseState switch
+                    {
+                        LicenseState.Ok => WyBusLicenseState.Valid,
+                        LicenseState.Expired => WyBusLicenseState.Expired,
+                        _ => WyBusLicenseState.NotActive
+                    };
 
                     // The display strings are parsed back with the current culture. When a string
                     // does not parse, the field is left as it was.
@@ -222,7 +227,7 @@ namespace ixvaDor
 
                     switch (item.License.State)
                     {
-                        case WyBusLicenseState.Ok:
+                        case WyBusLicenseState.Valid:
                         case WyBusLicenseState.Expired:
                             {
                                 item.IsChecked = false;
@@ -395,10 +400,10 @@ namespace ixvaDor
                     if (wlic != null)
                     {
                         // "(Renew)" is added when the license is expired or has an end date. "
-                        // Expiring on: dd-MM-yyyy" is added only for Ok licenses with an end date.
+                        // Expiring on: dd-MM-yyyy" is added only for Valid licenses with an end date.
                         if (wlic.State == WyBusLicenseState.Expired || wlic.EndTime != DateTime.MinValue)
                         {
-                            license += $" (Renew)" + ((wlic.EndTime != DateTime.MinValue && wlic.State == WyBusLicenseState.Ok) ? $" Expiring on: {wlic.EndTime:dd-MM-yyyy}" : "");
+                            license += $" (Renew)" + ((wlic.EndTime != DateTime.MinValue && wlic.State == WyBusLicenseState.Valid) ? $" Expiring on: {wlic.EndTime:dd-MM-yyyy}" : "");
                         }
                     }
                     licenseLines.Add(license);

@@ -27,13 +27,13 @@ public class CalsariaConnectLicenseRepository : ICalsariaLicenseRepository, IWyb
 
     public void WriteLicense(string content)
     {
-        // Notification is turned on before the write so the state byte the device reports
-        // afterwards reaches OnCharacteristicChangedHandler, which turns it off again on value 0.
-        SetLicenseStateNotification(true);
         var device = GetCalsariaConnect();
         if (device == null) {
             throw new Exception("no calsariaCONNECT found");
         }
+        // Notification is turned on before the write so the state byte the device reports
+        // afterwards reaches OnCharacteristicChangedHandler, which turns it off again on value 0.
+        SetLicenseStateNotification(true);
         _wyBus.WriteLicense(device.URLphysical, content);
     }
 
