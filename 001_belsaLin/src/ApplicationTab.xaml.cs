@@ -18,7 +18,7 @@ namespace belsaLin;
 public partial class ApplicationTab : UserControl
 {
     public static readonly DependencyProperty ThumbnailControlProperty = DependencyProperty.Register("ThumbnailControl", typeof(object), typeof(ApplicationTab), new PropertyMetadata(null));
-    public static readonly DependencyProperty ProductProperty = DependencyProperty.Register("Product", typeof(SoftwareProduct), typeof(ApplicationTab), new PropertyMetadata(null));
+    public static readonly DependencyProperty ProductProperty = DependencyProperty.Register("Product", typeof(SoftwareProduct), typeof(ApplicationTab), new PropertyMetadata(default(SoftwareProduct)));
 
     private ComponentInfo? _application;
 

@@ -158,8 +158,8 @@ public static class GeneralInfo
           SoftwareProduct.calsariaINSERT3,
           new string[2]
           {
-            "help\\calsariaINSERT_de.chm",
-            "help\\calsariaINSERT_en.chm"
+            "help\\calsariaINSERT_en.chm",
+            "help\\calsariaINSERT_de.chm"
           }
         }
     };

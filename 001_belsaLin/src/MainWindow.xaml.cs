@@ -131,6 +131,11 @@ namespace belsaLin
             e.Handled = true;
         }
 
+        private void lblVersion_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            new VersionInfo { Owner = this }.ShowDialog();
+        }
+
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // The retry button restarts the version query after a connection error.

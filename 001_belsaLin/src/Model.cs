@@ -707,6 +707,7 @@ namespace belsaLin
 
 				if (!File.Exists(filePath))
 				{
+					Directory.CreateDirectory(Path.GetDirectoryName(filePath));
 					File.Create(filePath).Dispose();
 				}
 

@@ -10,7 +10,7 @@ namespace belsaLin
     public partial class NewVersionInfo
     {
         public static readonly DependencyProperty ProductProperty =
-            DependencyProperty.Register("Product", typeof(SoftwareProduct), typeof(NewVersionInfo), new PropertyMetadata(null));
+            DependencyProperty.Register("Product", typeof(SoftwareProduct), typeof(NewVersionInfo), new PropertyMetadata(default(SoftwareProduct)));
 
         private ComponentInfo _application;
 

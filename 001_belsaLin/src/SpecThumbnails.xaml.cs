@@ -14,7 +14,7 @@ namespace belsaLin
     public partial class SpecThumbnails
     {
         public static readonly DependencyProperty ProductProperty =
-            DependencyProperty.Register("Product", typeof(SoftwareProduct), typeof(SpecThumbnails), new PropertyMetadata(null));
+            DependencyProperty.Register("Product", typeof(SoftwareProduct), typeof(SpecThumbnails), new PropertyMetadata(default(SoftwareProduct)));
 
         public SpecThumbnails()
         {

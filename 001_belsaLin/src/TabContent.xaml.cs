@@ -76,7 +76,7 @@ namespace belsaLin
 
         public static readonly DependencyProperty ProductProperty =
             DependencyProperty.Register(nameof(Product), typeof(SoftwareProduct), typeof(TabContent),
-                new PropertyMetadata(null));
+                new PropertyMetadata(default(SoftwareProduct)));
 
         public SoftwareProduct Product
         {
@@ -99,8 +99,8 @@ namespace belsaLin
                             if (tab != null)
                             {
                                 // This callback reads Product, so Product has to be set before
-                                // TabView; if TabView is set first, the tab gets a null product
-                                // and the dictionary lookup below fails.
+                                // TabView; if TabView is set first, the tab gets the default
+                                // product.
                                 tab.Product = component.Product;
                                 // The indexer throws when Product has no entry in
                                 // ApplicationVersions, so every product given to a tab must
