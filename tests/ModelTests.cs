@@ -87,20 +87,23 @@ namespace Security.Tests
             install("calsariaSDK3", "calsariaSDK3_version.json", sdk("3.1.0"));
             install("calsariaSDK3 beta", "calsariaSDK3_version.json", sdk("3.2.0"));
             install("calsariaDYNAM3 rc", "calsariaDYNAM.exe");
+            install("calsariaPLOT3 alpha", "calsariaWEBVIEW.exe");
             var model = init();
             var fileVersion = typeof(Model).Assembly.GetName().Version;
 
             Assert.Equal($"3.1.0 release {Path.Combine("Calsaria", "calsariaSDK3", "doc/index.html")}", installed(SoftwareProduct.calsariaSDK3));
             Assert.Equal("-", installed(SoftwareProduct.calsariaDYNAM3));
+            Assert.Equal("-", installed(SoftwareProduct.calsariaPLOT));
             Assert.False(model.ApplicationVersions[SoftwareProduct.calsariaSPEC3].VersionInstalled);
             Assert.Equal(fileVersion, model.ApplicationVersions[SoftwareProduct.belsaLin].InstalledVersion.Version);
 
             var allBuilds = await inBackground(() => model.ShowReleaseOnly = false,
-                () => new[] { installed(SoftwareProduct.calsariaSDK3), installed(SoftwareProduct.calsariaDYNAM3), installed(SoftwareProduct.calsariaCHART3) });
+                () => new[] { installed(SoftwareProduct.calsariaSDK3), installed(SoftwareProduct.calsariaDYNAM3), installed(SoftwareProduct.calsariaCHART3), installed(SoftwareProduct.calsariaPLOT) });
             await inBackground(() => model.ShowReleaseOnly = true, () => 0);
 
             var dynam = $"{fileVersion} rc {Path.Combine("Calsaria", "calsariaDYNAM3 rc", "calsariaDYNAM.exe")}";
-            Assert.Equal(new[] { $"3.2.0 beta {Path.Combine("Calsaria", "calsariaSDK3 beta", "doc/index.html")}", dynam, dynam }, allBuilds);
+            var plot = $"{fileVersion} alpha {Path.Combine("Calsaria", "calsariaPLOT3 alpha", "calsariaWEBVIEW.exe")}";
+            Assert.Equal(new[] { $"3.2.0 beta {Path.Combine("Calsaria", "calsariaSDK3 beta", "doc/index.html")}", dynam, dynam, plot }, allBuilds);
             Assert.True(model.HasFailed);
         }
 

@@ -395,7 +395,7 @@ namespace belsaLin
 				}
 				else
 				{
-					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", $"calsariaPLOT3 {tb}", "calsariaDYNAM.exe");
+					fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "Calsaria", $"calsariaPLOT3 {tb}", "calsariaWEBVIEW.exe");
 				}
 				if (File.Exists(fileName))
 				{
