@@ -229,18 +229,17 @@ public static class GeneralInfo
     private static int languageIndex => Model.GermanCulture ? 1 : 0;
 
     /// <summary>
-    /// Opens the product's help file, which lies in the product's folder.
+    /// Opens the product's help file, which lies in the product's folder; the help button is shown
+    /// only where HasHelp is true, as the videos button only where HasVideo is.
     /// </summary>
     public static void OpenHelp(string productPath, SoftwareProduct tp)
     {
-        if (HasHelp(productPath, tp))
-            Utilities.OpenLink(System.IO.Path.Combine(productPath, _helpList[tp][languageIndex]));
+        Utilities.OpenLink(System.IO.Path.Combine(productPath, _helpList[tp][languageIndex]));
     }
 
     public static void OpenVideo(SoftwareProduct tp)
     {
-        if (HasVideo(tp))
-            Utilities.OpenLink(_videoList[tp][languageIndex]);
+        Utilities.OpenLink(_videoList[tp][languageIndex]);
     }
 
     public static void OpenInfo(GeneralInfoType tp)
