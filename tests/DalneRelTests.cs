@@ -150,12 +150,6 @@ namespace Security.Tests
             Assert.Contains("\"VersionType\":0", JsonSerializer.Serialize(new ComponentEntry { VersionType = TypeOfBuild.alpha }));
         }
 
-        sealed class Reports : IProgress<uint>
-        {
-            public readonly List<uint> Values = new List<uint>();
-            public void Report(uint value) => Values.Add(value);
-        }
-
         [Fact]
         public void MultiProgress_MapsPhasesOntoOneTotal()
         {

@@ -35,12 +35,6 @@ namespace Security.Tests
             _repository.Dispose();
         }
 
-        sealed class Reports : IProgress<uint>
-        {
-            public readonly List<uint> Values = new List<uint>();
-            public void Report(uint value) => Values.Add(value);
-        }
-
         [Fact]
         public async Task Update_AnswersFalseAtTheSignatureRefusal()
         {

@@ -75,4 +75,11 @@ namespace Security.Tests
             _server.Dispose();
         }
     }
+
+    /// <summary>Progress that records every value as it is reported.</summary>
+    sealed class Reports : IProgress<uint>
+    {
+        public readonly List<uint> Values = new List<uint>();
+        public void Report(uint value) => Values.Add(value);
+    }
 }
