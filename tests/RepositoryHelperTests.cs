@@ -42,7 +42,7 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task DownloadApplicationFile_ReadsTheNewestListAndReachesTheRefusal()
+        public async Task DownloadApplicationFile_ReadsTheNewestListAndGivesNullAtTheRefusal()
         {
             var target = TempFolder();
             File.WriteAllText(Path.Combine(target, "calsariaDYNAM3_3.0.0.exe"), "previous download");
@@ -50,9 +50,8 @@ namespace Security.Tests
             var progress = new Reports();
 
             Assert.Null(await _helper.DownloadApplicationFile("calsariaSDK3", progress, true, true, target));
-            var refusal = await Assert.ThrowsAsync<DalneRelException>(() => _helper.DownloadApplicationFile("calsariaDYNAM3", progress, true, true, target));
+            Assert.Null(await _helper.DownloadApplicationFile("calsariaDYNAM3", progress, true, true, target));
 
-            Assert.Contains("file was manipulated", refusal.Message);
             Assert.Equal(new[] { "calsariaSPEC3_2.0.0.exe" }, Directory.GetFiles(target).Select(Path.GetFileName));
             Assert.Equal(new uint[] { 1, 1 }, progress.Values);
         }
@@ -77,8 +76,9 @@ namespace Security.Tests
         }
 
         [Fact]
-        public async Task GetFirmwareReport_KeepsTheHighestVersionOfEachArticleAndRevision()
+        public async Task GetFirmwareReport_IsEmptyWithoutReportAndKeepsTheHighestVersionOfEachArticleAndRevision()
         {
+            Assert.Empty(await _helper.GetFirmwareReport());
             FullComponentInfo info(string artNr, string version, string revision) =>
                 new FullComponentInfo { Name = artNr, ArtNr = artNr, ComponentVersion = version, Revision = revision };
             File.WriteAllText(Path.Combine(_helper.FirmwareFolder, "report.json"), JsonSerializer.Serialize(new[]

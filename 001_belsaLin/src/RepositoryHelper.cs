@@ -113,7 +113,15 @@ namespace belsaLin
                 if (com.Versions.Any())
                 {
                     string filePath = Path.Combine(targetPath, com.Versions[0].Filename);
-                    await ApplicationRepo.DownloadFile(targetPath, com.Versions[0].Filename, progress);
+                    try
+                    {
+                        await ApplicationRepo.DownloadFile(targetPath, com.Versions[0].Filename, progress);
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorReport("component download has failed! " + ex.Message, false);
+                        return null;
+                    }
                     progress.Report(100);
 
                     // Existence is checked because DownloadFile is not relied on to report
@@ -234,6 +242,9 @@ namespace belsaLin
         {
             // The report can list several versions per article; grouping by ArtNr and Revision
             // keeps only the highest.
+            // There is no report until a firmware sync has succeeded.
+            if (!File.Exists(Path.Combine(_firmwareFolder, "report.json")))
+                return new List<FullComponentInfo>();
             List<FullComponentInfo> infos = await FirmwareRepo.ReadReport(_firmwareFolder);
 
             // Ordering uses Version.Parse, so "1.10.0" sorts above "1.9.0" where a string order
