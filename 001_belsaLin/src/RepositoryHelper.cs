@@ -240,11 +240,11 @@ namespace belsaLin
         /// <returns></returns>
         public async Task<List<FullComponentInfo>> GetFirmwareReport()
         {
-            // The report can list several versions per article; grouping by ArtNr and Revision
-            // keeps only the highest.
             // There is no report until a firmware sync has succeeded.
             if (!File.Exists(Path.Combine(_firmwareFolder, "report.json")))
                 return new List<FullComponentInfo>();
+            // The report can list several versions per article; grouping by ArtNr and Revision
+            // keeps only the highest.
             List<FullComponentInfo> infos = await FirmwareRepo.ReadReport(_firmwareFolder);
 
             // Ordering uses Version.Parse, so "1.10.0" sorts above "1.9.0" where a string order
