@@ -41,8 +41,11 @@ namespace Security.Tests
             // a firmware repository asks for one revision, sent uppercased
             Assert.Equal("sensor 1.2.0, display 3.0.0", newest(await firmware.GetNewest(true, new VersionTypeFilter(TypeOfBuild.alpha), "a")));
             Assert.Equal("sensor 1.1.0", newest(await firmware.GetNewest(true, null, "B")));
-            // without a revision the firmware query is not sent and nothing is found
-            Assert.Empty(await firmware.GetNewest(true, null));
+            // without a revision the firmware query is not sent, and that and a failed request are
+            // errors, not an empty answer
+            await Assert.ThrowsAsync<DalneRelException>(() => firmware.GetNewest(true, null));
+            File.Delete(Path.Combine(repository.Folder, "componentmanifest.json"));
+            await Assert.ThrowsAsync<HttpRequestException>(() => application.GetNewest(true, null));
         }
 
         [Fact]

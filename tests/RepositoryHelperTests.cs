@@ -48,6 +48,10 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(target, "calsariaDYNAM3_3.0.0.exe"), "previous download");
             File.WriteAllText(Path.Combine(target, "calsariaSPEC3_2.0.0.exe"), "other product");
             var progress = new Reports();
+            var manifest = Path.Combine(_repository.Folder, "componentmanifest.json");
+            File.Move(manifest, manifest + ".off");
+            Assert.Null(await _helper.DownloadApplicationFile("calsariaDYNAM3", new Reports(), true, true, TempFolder()));
+            File.Move(manifest + ".off", manifest);
 
             Assert.Null(await _helper.DownloadApplicationFile("calsariaSDK3", progress, true, true, target));
             Assert.Null(await _helper.DownloadApplicationFile("calsariaDYNAM3", progress, true, true, target));

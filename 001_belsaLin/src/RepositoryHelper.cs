@@ -44,8 +44,8 @@ namespace belsaLin
         }
 
         /// <summary>
-        /// Returns false only when firmware sync fails; errors from fetching application components
-        /// are not caught here and propagate to the caller.
+        /// Returns false when the firmware sync or the fetch of the newest application components
+        /// fails.
         /// </summary>
         public async Task<bool> update(bool showPublicOnly, bool showReleaseOnly, IProgress<uint> syncFirmwareProgress)
         {
@@ -57,14 +57,13 @@ namespace belsaLin
                 //-- get firmware-component contents ---------------------------------------------------
                 await FirmwareRepo.SyncComponents(FirmwareFolder, !showPublicOnly, versionFilter, true, syncFirmwareProgress);
                 //-- get firmware-component contents ---------------------------------------------------
+                _applicationComponents = await ApplicationRepo.GetNewest(showPublicOnly, versionFilter);
             }
             catch (Exception ex)
             {
                 ErrorReport("error while sync: " + ex.Message + " (" + ex.GetType().ToString(), false);
                 return false;
             }
-
-            _applicationComponents = await ApplicationRepo.GetNewest(showPublicOnly, versionFilter);
 
             return true;
         }
@@ -102,7 +101,15 @@ namespace belsaLin
             if (_applicationComponents == null || _applicationComponents.Count == 0)
             {
                 VersionTypeFilter versionFilter = (showReleaseOnly == true) ? new VersionTypeFilter(TypeOfBuild.release) : new VersionTypeFilter(TypeOfBuild.alpha);
-                _applicationComponents = await ApplicationRepo.GetNewest(showPublicOnly, versionFilter);
+                try
+                {
+                    _applicationComponents = await ApplicationRepo.GetNewest(showPublicOnly, versionFilter);
+                }
+                catch (Exception ex)
+                {
+                    ErrorReport("component download has failed! " + ex.Message, false);
+                    return null;
+                }
             }
 
             if (_applicationComponents != null && _applicationComponents.Any(c => c.Name == component))

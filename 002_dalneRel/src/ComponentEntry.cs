@@ -11,8 +11,8 @@ namespace dalneRel
             {
                 string s = reader.GetString()!;
                 // Parsing ignores case, so "Beta" and "BETA" both map to beta. Numeric strings
-                // such as "1" also pass Enum.TryParse.
-                if (!Enum.TryParse(reader.GetString(), true, out TypeOfBuild d))
+                // such as "1" pass only when they match a defined value, as numbers do below.
+                if (!Enum.TryParse(reader.GetString(), true, out TypeOfBuild d) || !Enum.IsDefined(d))
                 {
                     throw new DalneRelException($"release name {s} is not valid");
                 }

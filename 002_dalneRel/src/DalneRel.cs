@@ -106,6 +106,7 @@ namespace dalneRel
             catch (Exception e)
             {
                 Log.Logger.Error(e.ToString());
+                throw;
             }
             return new List<Component>();
         }
