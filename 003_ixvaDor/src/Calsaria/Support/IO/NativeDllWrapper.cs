@@ -60,7 +60,16 @@ namespace Calsaria.Support.IO
                 throw new FileNotFoundException("Cannot load dll from path: " + dllPath);
 
             _dllPointer = NativeMethods.LoadLibrary(dllPath);
-            LoadMethods(_dllPointer);
+            try
+            {
+                LoadMethods(_dllPointer);
+            }
+            catch
+            {
+                // No instance exists to call FreeDll, so the library is released here.
+                NativeMethods.FreeLibrary(_dllPointer);
+                throw;
+            }
         }
 
 
