@@ -97,9 +97,16 @@ namespace Security.Tests
             Assert.False(model.ApplicationVersions[SoftwareProduct.calsariaSPEC3].VersionInstalled);
             Assert.Equal(fileVersion, model.ApplicationVersions[SoftwareProduct.belsaLin].InstalledVersion.Version);
 
+            // another thread reads the products all through the refreshes, as a device event does
+            using var refreshed = new CancellationTokenSource();
+            var reading = new TaskCompletionSource();
+            var reader = Task.Run(() => { while (!refreshed.IsCancellationRequested) { _ = model.ApplicationVersions[SoftwareProduct.calsariaUNIVERSAL]; reading.TrySetResult(); } });
+            await reading.Task;
             var allBuilds = await inBackground(() => model.ShowReleaseOnly = false,
                 () => new[] { installed(SoftwareProduct.calsariaSDK3), installed(SoftwareProduct.calsariaDYNAM3), installed(SoftwareProduct.calsariaCHART3), installed(SoftwareProduct.calsariaPLOT) });
             await inBackground(() => model.ShowReleaseOnly = true, () => 0);
+            refreshed.Cancel();
+            await reader;
 
             var dynam = $"{fileVersion} rc {Path.Combine("Calsaria", "calsariaDYNAM3 rc", "calsariaDYNAM.exe")}";
             var plot = $"{fileVersion} alpha {Path.Combine("Calsaria", "calsariaPLOT3 alpha", "calsariaWEBVIEW.exe")}";

@@ -77,6 +77,13 @@ public partial class App : Application
             {
                 Serilog.Log.Information("culture forced to DE");
                 showScreen = true;
+                System.Globalization.CultureInfo appCulture = new System.Globalization.CultureInfo("de-DE");
+                Thread.CurrentThread.CurrentCulture = appCulture;
+                Thread.CurrentThread.CurrentUICulture = appCulture;
+                FrameworkElement.LanguageProperty.OverrideMetadata(
+                  typeof(FrameworkElement),
+                  new FrameworkPropertyMetadata(
+                    System.Windows.Markup.XmlLanguage.GetLanguage(appCulture.IetfLanguageTag)));
             }
             else if ((e.Args.Contains("--user") == true))
             {

@@ -28,10 +28,14 @@ public partial class ApplicationTab : UserControl
     {
         InitializeComponent();
 
-        if (ThumbnailControl is SpecThumbnails)
+        // Markup sets ThumbnailControl and Product after the constructor, so they are read once loaded.
+        Loaded += (object? sender, RoutedEventArgs e) =>
         {
-            ((SpecThumbnails)this.ThumbnailControl).Product = this.Product;
-        }
+            if (ThumbnailControl is SpecThumbnails)
+            {
+                ((SpecThumbnails)this.ThumbnailControl).Product = this.Product;
+            }
+        };
 
         // These handlers are attached to static events and never detached, so each tab stays
         // referenced for the process lifetime.
@@ -47,14 +51,12 @@ public partial class ApplicationTab : UserControl
                     Utilities.ErrorReport($"No information for product {this.Product} available", true, true);
                     return;
                 }
-                // The download state is applied first and then overridden by the installed state
-                // below, so an installed product stays startable during a download until
-                // OnDownloadInProgressChanged fires.
+                // Startable only when installed and while no download is in progress.
                 this.btnStart.IsEnabled = (!Model.Instance.DownloadInProgress);
                 this.btnStart.ImageSource = new BitmapImage(new Uri("images/" + this.Product.ToString() + "_icon.png", UriKind.Relative));
                 if (_application.VersionInstalled == true)
                 {
-                    this.btnStart.IsEnabled = true;
+                    this.btnStart.IsEnabled = (!Model.Instance.DownloadInProgress);
                     this.btnStart.Text = _application.Name;
                     this.btnStart.SecundaryText = ComponentInfo.getVersionWithBuildType(_application.InstalledVersion);
                 }

@@ -196,7 +196,8 @@ namespace belsaLin
 		private void getInstalledVersions()
 		{
 			Log.Information("Start reading versions of installed applications");
-			this._applicationVersions.Clear();
+			// Filled aside and published when complete, so a reader or another refresh never sees it half built.
+			var applicationVersions = new Dictionary<SoftwareProduct, ComponentInfo>();
 			ComponentInfo appVersion = new ComponentInfo(ApplicationType.belsaLin, SoftwareProduct.belsaLin, null, Version.Parse(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()));
 			appVersion.InstalledVersion.TypeOfBuild = TypeOfBuild.release;
 			ComponentInfo specVersion = getInstalledVersionSpec();
@@ -205,18 +206,19 @@ namespace belsaLin
 			ComponentInfo insertVersion = getInstalledVersionInsert();
 			ComponentInfo sdkVersion = getInstalledVersionSdk();
 
-			this._applicationVersions.Add(SoftwareProduct.belsaLin, appVersion);
-			this._applicationVersions.Add(SoftwareProduct.calsariaELEMENTS3, specVersion.Clone(SoftwareProduct.calsariaELEMENTS3));
-			this._applicationVersions.Add(SoftwareProduct.calsariaPROFESSIONAL3, specVersion.Clone(SoftwareProduct.calsariaPROFESSIONAL3));
-			this._applicationVersions.Add(SoftwareProduct.calsariaSPEC3, specVersion);
-			this._applicationVersions.Add(SoftwareProduct.calsariaCHART3, dynamVersion.Clone(SoftwareProduct.calsariaCHART3));
-			this._applicationVersions.Add(SoftwareProduct.calsariaDYNAM3, dynamVersion);
-			this._applicationVersions.Add(SoftwareProduct.calsariaPLOT, plotVersion);
-			this._applicationVersions.Add(SoftwareProduct.calsariaINSERT3, insertVersion);
-			this._applicationVersions.Add(SoftwareProduct.calsariaSDK3, sdkVersion);
-			this._applicationVersions.Add(SoftwareProduct.LEDCrossConfig, new ComponentInfo(ApplicationType.LEDCrossConfig, SoftwareProduct.LEDCrossConfig, null, null));
-			this._applicationVersions.Add(SoftwareProduct.calsariaUNIVERSAL, new ComponentInfo(ApplicationType.calsariaUNIVERSAL, SoftwareProduct.calsariaUNIVERSAL, null, null));
+			applicationVersions.Add(SoftwareProduct.belsaLin, appVersion);
+			applicationVersions.Add(SoftwareProduct.calsariaELEMENTS3, specVersion.Clone(SoftwareProduct.calsariaELEMENTS3));
+			applicationVersions.Add(SoftwareProduct.calsariaPROFESSIONAL3, specVersion.Clone(SoftwareProduct.calsariaPROFESSIONAL3));
+			applicationVersions.Add(SoftwareProduct.calsariaSPEC3, specVersion);
+			applicationVersions.Add(SoftwareProduct.calsariaCHART3, dynamVersion.Clone(SoftwareProduct.calsariaCHART3));
+			applicationVersions.Add(SoftwareProduct.calsariaDYNAM3, dynamVersion);
+			applicationVersions.Add(SoftwareProduct.calsariaPLOT, plotVersion);
+			applicationVersions.Add(SoftwareProduct.calsariaINSERT3, insertVersion);
+			applicationVersions.Add(SoftwareProduct.calsariaSDK3, sdkVersion);
+			applicationVersions.Add(SoftwareProduct.LEDCrossConfig, new ComponentInfo(ApplicationType.LEDCrossConfig, SoftwareProduct.LEDCrossConfig, null, null));
+			applicationVersions.Add(SoftwareProduct.calsariaUNIVERSAL, new ComponentInfo(ApplicationType.calsariaUNIVERSAL, SoftwareProduct.calsariaUNIVERSAL, null, null));
 
+			this._applicationVersions = applicationVersions;
 			Log.Information("Read versions finished");
 		}
 

@@ -83,7 +83,7 @@ namespace belsaLin
             else
             {
                 // delete previous installation file of component in working directory
-                foreach (string deleteFile in System.IO.Directory.GetFiles(targetPath, "*.*", System.IO.SearchOption.AllDirectories).ToList().Where(c => (c.ToLower().Contains(component.ToLower()))).ToList())
+                foreach (string deleteFile in System.IO.Directory.GetFiles(targetPath, "*.*", System.IO.SearchOption.AllDirectories).ToList().Where(c => (Path.GetFileName(c).ToLower().Contains(component.ToLower()))).ToList())
                 {
                     try
                     {

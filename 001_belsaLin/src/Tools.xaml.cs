@@ -36,12 +36,11 @@ namespace belsaLin
                         Utilities.ErrorReport("No information for product calsariaSDK available", true, true);
                         return;
                     }
-                    // This value only remains for a moment: both branches below overwrite
-                    // IsEnabled, so the download state has no visible effect on the button.
+                    // Startable only when installed and while no download is in progress.
                     btnStart.IsEnabled = !Model.Instance.DownloadInProgress;
                     if (_application.VersionInstalled)
                     {
-                        btnStart.IsEnabled = true;
+                        btnStart.IsEnabled = !Model.Instance.DownloadInProgress;
                         btnStart.Text = _application.Name;
                         btnStart.SecundaryText = ComponentInfo.getVersionWithBuildType(_application.InstalledVersion);
                     }

@@ -50,8 +50,8 @@ namespace belsaLin
             );
             gridApplication.ItemsSource = ApplicationList;
             // Not awaited, since constructors cannot be async; the firmware grid fills in later,
-            // and an exception from the task goes unobserved.
-            LoadFirmwareAsync();
+            // and an exception from the task is logged.
+            LoadFirmwareAsync().ContinueWith(t => Utilities.ExceptionReport("loading firmware report has failed", t.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -111,7 +111,8 @@ namespace belsaLin
             else {
                 lines.Add(new List<string> { "Name:", "SW-Art-Nr:", "Version:", "Release Type:", "Newest Available Version:" });
             }
-                foreach (ComponentInfo info in Model.Instance.ApplicationVersions.Values)
+            // The grid's rows, so a build hidden there in release-only mode is not copied either.
+            foreach (ComponentInfo info in ApplicationList.Select(x => x.info))
             {
                 if (Model.Instance.ShowReleaseOnly)
                 {
