@@ -48,6 +48,7 @@ namespace Security.Tests
             File.WriteAllText(Path.Combine(target, "calsariaDYNAM3_3.0.0.exe"), "previous download");
             File.WriteAllText(Path.Combine(target, "calsariaSPEC3_2.0.0.exe"), "other product");
             var progress = new Reports();
+            // a newest list the server fails to answer
             var manifest = Path.Combine(_repository.Folder, "componentmanifest.json");
             File.Move(manifest, manifest + ".off");
             Assert.Null(await _helper.DownloadApplicationFile("calsariaDYNAM3", new Reports(), true, true, TempFolder()));
