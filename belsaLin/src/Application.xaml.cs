@@ -28,7 +28,7 @@ public partial class App : Application
         Calsaria.Logging.CalsariaLogger.LogLevel = Serilog.Events.LogEventLevel.Debug;
 
         bool createdNew;
-        bool showScreen;
+        bool germanCulture;
         bool user;
 
 
@@ -54,14 +54,14 @@ public partial class App : Application
             }
             SplashScreen splashScreen = new SplashScreen();
             splashScreen.Show();
-            showScreen = false;
+            germanCulture = false;
 
             // Only one of --en, --de and --user takes effect, in that order; --user given together
             // with a language flag leaves user false.
             if (e.Args.Contains("--en") == true)
             {
                 Serilog.Log.Information("culture forced to EN");
-                showScreen = false;
+                germanCulture = false;
                 System.Globalization.CultureInfo appCulture = new System.Globalization.CultureInfo("en-US");
                 Thread.CurrentThread.CurrentCulture = appCulture;
                 Thread.CurrentThread.CurrentUICulture = appCulture;
@@ -76,7 +76,7 @@ public partial class App : Application
             else if ((e.Args.Contains("--de") == true))
             {
                 Serilog.Log.Information("culture forced to DE");
-                showScreen = true;
+                germanCulture = true;
                 System.Globalization.CultureInfo appCulture = new System.Globalization.CultureInfo("de-DE");
                 Thread.CurrentThread.CurrentCulture = appCulture;
                 Thread.CurrentThread.CurrentUICulture = appCulture;
@@ -93,11 +93,11 @@ public partial class App : Application
             {
                 // With no flag, German is chosen whenever the UI language is "de", whatever the
                 // region.
-                showScreen = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "de";
+                germanCulture = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "de";
             }
             // Set before the model and the main window exist; the application tabs read it to
             // format licence dates.
-            Model.GermanCulture = showScreen;
+            Model.GermanCulture = germanCulture;
             Serilog.Log.Debug("initialize model");
             Model.Instance.Init(user);
             Serilog.Log.Debug("create main window");

@@ -189,10 +189,10 @@ namespace belsaLin
 
                 // Requires update to have filled _applicationComponents; if it is null this throws
                 // and is caught below as a logged error.
-                Component application1 = _applicationComponents.FirstOrDefault(c => c.Name == mainApplication.Product.ToString());
-                if (application1 != null && application1.Versions != null && application1.Versions.Count != 0)
+                Component newestApplication = _applicationComponents.FirstOrDefault(c => c.Name == mainApplication.Product.ToString());
+                if (newestApplication != null && newestApplication.Versions != null && newestApplication.Versions.Count != 0)
                 {
-                    ComponentEntry entry = application1.Versions.FirstOrDefault();
+                    ComponentEntry entry = newestApplication.Versions.FirstOrDefault();
                     if (entry != null)
                     {
                         foreach (SoftwareProduct p in productVariants)

@@ -15,7 +15,7 @@ namespace belsaLin
         /// Defaults to true, so a module stays enabled until a licence result sets it false.
         /// </summary>
         public static readonly DependencyProperty IsLicenseValidProperty = DependencyProperty.Register(
-                "IsLicenseValid", typeof(bool), typeof(SpecModuleImage), new PropertyMetadata(true, OnIsEnabledChanged));
+                "IsLicenseValid", typeof(bool), typeof(SpecModuleImage), new PropertyMetadata(true, OnIsLicenseValidChanged));
 
         public SpecModuleImage()
         {
@@ -37,7 +37,7 @@ namespace belsaLin
         /// <summary>
         /// Keeps IsEnabled in step with IsLicenseValid so the enabled look reflects the licence.
         /// </summary>
-        private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnIsLicenseValidChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ((SpecModuleImage)d).IsEnabled = (bool)e.NewValue;
         }

@@ -114,7 +114,7 @@ namespace ixvaDor
         private void ShowCalsariaCONNECTLicenses()
         {
             var repository = _calsariaLicenseRepositories.FirstOrDefault(c => c.GetRepositoryType() == RepositoryType.CalsariaConnect);
-            LstwylerCONNECTLicenses.ItemsSource = repository?.GetLicenses();
+            LstCalsariaCONNECTLicenses.ItemsSource = repository?.GetLicenses();
         }
 
         private void ShowDinkeyDongleLicenses()
@@ -149,7 +149,7 @@ namespace ixvaDor
             {
                 LblCalsariaCONNECTDevice.Text = "No calsariaCONNECT found!";
                 LblCalsariaCONNECTDevice.Foreground = Brushes.Red;
-                LstwylerCONNECTLicenses.ItemsSource = null;
+                LstCalsariaCONNECTLicenses.ItemsSource = null;
                 // Hidden rather than Collapsed keeps the space of the button row, so the layout
                 // does not shift.
                 BtnReqLicense.Visibility = Visibility.Hidden;
@@ -410,8 +410,8 @@ namespace ixvaDor
                 }
             }
             // Only the first line gets the tab. With nothing selected, the result is "\t\r\n".
-            var txt2 = "\t" + string.Join("\r\n", licenseLines.ToArray()) + "\r\n";
-            txt = txt.Replace("##licsverbose##", txt2.Replace("&nbsp;", "  ").Replace("<br>", "\r\n"));
+            var verboseLicenses = "\t" + string.Join("\r\n", licenseLines.ToArray()) + "\r\n";
+            txt = txt.Replace("##licsverbose##", verboseLicenses.Replace("&nbsp;", "  ").Replace("<br>", "\r\n"));
 
             var repository = _calsariaLicenseRepositories.FirstOrDefault(c => c.GetRepositoryType() == RepositoryType.CalsariaConnect) as IWybusAccess;
             // The template must hold both markers directly adjacent. The device identification is
