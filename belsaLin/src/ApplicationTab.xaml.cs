@@ -31,9 +31,9 @@ public partial class ApplicationTab : UserControl
         // Markup sets ThumbnailControl and Product after the constructor, so they are read once loaded.
         Loaded += (object? sender, RoutedEventArgs e) =>
         {
-            if (ThumbnailControl is SpecThumbnails)
+            if (ThumbnailControl is SpecThumbnails thumbnails)
             {
-                ((SpecThumbnails)this.ThumbnailControl).Product = this.Product;
+                thumbnails.Product = this.Product;
             }
         };
 
@@ -51,9 +51,8 @@ public partial class ApplicationTab : UserControl
                     Utilities.ErrorReport($"No information for product {this.Product} available", true, true);
                     return;
                 }
-                // Startable only when installed and while no download is in progress.
-                this.btnStart.IsEnabled = (!Model.Instance.DownloadInProgress);
                 this.btnStart.ImageSource = new BitmapImage(new Uri("images/" + this.Product.ToString() + "_icon.png", UriKind.Relative));
+                // Startable only when installed and while no download is in progress.
                 if (_application.VersionInstalled == true)
                 {
                     this.btnStart.IsEnabled = (!Model.Instance.DownloadInProgress);
@@ -123,7 +122,7 @@ public partial class ApplicationTab : UserControl
 
     public object ThumbnailControl
     {
-        get { return (object)this.GetValue(ThumbnailControlProperty); }
+        get { return this.GetValue(ThumbnailControlProperty); }
         set { this.SetValue(ThumbnailControlProperty, value); }
     }
     public SoftwareProduct Product

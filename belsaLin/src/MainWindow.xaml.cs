@@ -25,7 +25,7 @@ namespace belsaLin
             {
                 // Restoring the tab raises SelectionChanged while windowLoaded is still false, so
                 // the restored value is not saved straight back.
-                mainTab.SelectedIndex = (int)Settings.Default.lastSelectedTab;
+                mainTab.SelectedIndex = Settings.Default.lastSelectedTab;
                 windowLoaded = true;
                 Model.Instance.GuiLoaded();
             };

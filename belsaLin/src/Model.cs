@@ -198,7 +198,7 @@ namespace belsaLin
 			Log.Information("Start reading versions of installed applications");
 			// Filled aside and published when complete, so a reader or another refresh never sees it half built.
 			var applicationVersions = new Dictionary<SoftwareProduct, ComponentInfo>();
-			ComponentInfo appVersion = new ComponentInfo(ApplicationType.belsaLin, SoftwareProduct.belsaLin, null, Version.Parse(System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString()));
+			ComponentInfo appVersion = new ComponentInfo(ApplicationType.belsaLin, SoftwareProduct.belsaLin, null, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
 			appVersion.InstalledVersion.TypeOfBuild = TypeOfBuild.release;
 			ComponentInfo specVersion = getInstalledVersionSpec();
 			ComponentInfo dynamVersion = getInstalledVersionDynam();

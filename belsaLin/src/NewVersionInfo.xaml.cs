@@ -49,7 +49,6 @@ namespace belsaLin
             {
                 btnDownload.IsEnabled = false;
                 grdNewVersion.Visibility = Visibility.Hidden;
-                grdNewVersion.Visibility = Visibility.Hidden;
                 return;
             }
 

@@ -37,7 +37,6 @@ namespace belsaLin
                         return;
                     }
                     // Startable only when installed and while no download is in progress.
-                    btnStart.IsEnabled = !Model.Instance.DownloadInProgress;
                     if (_application.VersionInstalled)
                     {
                         btnStart.IsEnabled = !Model.Instance.DownloadInProgress;

@@ -553,7 +553,7 @@ namespace dalneRel
 						downloadedBytes += bytesRead;
 
 						// Report progress.
-						if (!((progress == null) || !canReportProgress))
+						if (progress != null && canReportProgress)
 						{
 							// Percent of Content-Length, e.g. 4096 of 8192 bytes gives 50;
 							// reported only when the value changes, and not at all without a
@@ -753,7 +753,7 @@ namespace dalneRel
                 {
                     throw new DalneRelException("repo config file " + repoNameOrPath + " does not exist");
                 }
-                var items = dalneRel.DalneRel.GetReposInResorces<DownloadConfig>(Assembly.GetExecutingAssembly());
+                var items = GetReposInResorces<DownloadConfig>(Assembly.GetExecutingAssembly());
                 if (!items.ContainsKey(repoNameOrPath.ToLower()))
                 {
                     throw new DalneRelException("repository with name " + repoNameOrPath + " not found");

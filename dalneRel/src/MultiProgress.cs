@@ -19,7 +19,7 @@ namespace dalneRel
             {
                 // E.g. with 4 phases, phase 1 at 50% gives (100 + 50) / 4 = 37.5, which rounds to
                 // 38. A count of zero makes this divide by zero.
-                double gp = 100.0/(_phaseCount*100.0)*(((uint)_currentPhase*100)+prg);
+                double gp = 100.0/(_phaseCount*100.0)*((_currentPhase*100)+prg);
                 globalProgress.Report(Convert.ToUInt32(gp));
             }
         }
@@ -37,7 +37,7 @@ namespace dalneRel
         /// </summary>
         public void PhaseDone()
         {
-            (_currentPhase) ++;
+            _currentPhase++;
         }
 
         IProgress<uint>? globalProgress;

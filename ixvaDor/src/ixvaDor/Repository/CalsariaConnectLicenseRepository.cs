@@ -45,8 +45,7 @@ public class CalsariaConnectLicenseRepository : ICalsariaLicenseRepository, IWyb
     public string GetDeviceIdentification()
     {
         var dev = _wyBus.Devices.FirstOrDefault(c => c.SerialNumber == GetSerialNumber());
-        var result = _wyBus.ReadLicenseIdentification(dev.URLphysical);
-        return result;
+        return _wyBus.ReadLicenseIdentification(dev.URLphysical);
     }
 
     public List<LicenseViewModel> GetLicenses()
